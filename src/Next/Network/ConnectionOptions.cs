@@ -1,0 +1,8 @@
+namespace Next.Network
+{
+    public class ConnectionOptions
+    {
+        public string hostname;
+        public string port;
+    }
+}

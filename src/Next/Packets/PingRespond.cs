@@ -1,0 +1,9 @@
+namespace Next.Packets
+{
+    /// <summary>
+    /// Carries no fields of its own.
+    /// </summary>
+    public class PingRespond : NetworkMessagePackets
+    {
+    }
+}

@@ -1,8 +1,6 @@
 using Next.EntityPkg;
 using UnityEngine;
 using TMPro;
-using Next.Core.Movement;
-using Next.Core.Math;
 using Services;
 using AssemblyCSharp;
 

@@ -42,6 +42,7 @@ namespace Services
         {
             UnityEngine.Debug.Log("setShareSdk!");
             shareSdk = sdk;
+            ManagerCenter.shareSdk = sdk;
             shareSdk.authHandler = AuthResultHandler;
             shareSdk.showUserHandler = GetUserInfoResultHandle;
             shareSdk.shareHandler = ShareResultHandler;

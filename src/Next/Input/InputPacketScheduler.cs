@@ -2,7 +2,6 @@ using Next.Packets;
 using Next.Renderer;
 using Next.Util;
 using UnityEngine;
-using DG.Tweening;
 
 namespace Next.Input
 {

@@ -10,7 +10,7 @@ namespace Next.Network
 {
     public class M28n
     {
-        public static readonly string BASE_URL = "https://api.matchmaking.example";
+        public static string BASE_URL = "https://api.matchmaking.example";
 
         /// <summary>
         /// Requests the per-region server map for one endpoint. The callback gets null when no

@@ -202,7 +202,8 @@ public static class Program
         {
             if (component is Text)
             {
-                text.Append(" text=\"").Append(((Text)component).text).Append('"');
+                Text label = (Text)component;
+                text.Append(" text=\"").Append(label.text).Append('"').Append(label.color != Color.white ? " color=" + label.color : "");
             }
             else if (component is InputField)
             {

@@ -165,7 +165,7 @@ public class PlayerBehaviour : NetworkModel
 
     }
 
-    void OnDesroy() {
+    void OnDestroy() {
         this.ClearFromEntity();
     }
 

@@ -211,9 +211,13 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Calls the named method on every script of the object, with the value when one is given.</summary>
+        /// <summary>Calls the named method on every script of an active object, with the value when one is given.</summary>
         internal static void SendMessage(GameObject go, string message, bool hasValue, object value)
         {
+            if (!go.activeInHierarchy)
+            {
+                return;
+            }
             bool received = false;
             foreach (Component c in go.components.ToArray())
             {

@@ -225,6 +225,12 @@ public static class Program
             {
                 SpriteRenderer renderer = (SpriteRenderer)component;
                 text.Append(renderer.sprite != null ? " sprite=" + renderer.sprite.name : "").Append(" color=").Append(renderer.color);
+                var block = new MaterialPropertyBlock();
+                renderer.GetPropertyBlock(block);
+                if (block.GetFloat("_Outline") == 1f)
+                {
+                    text.Append(" outline=").Append(block.GetFloat("_OutlineSize")).Append(' ').Append(block.GetColor("_OutlineColor"));
+                }
             }
             else if (component is AudioSource)
             {

@@ -10,7 +10,6 @@ namespace UnityEngine
     {
         private static readonly List<Camera> cameras = new List<Camera>();
 
-        public bool orthographic = true;
         public float orthographicSize = 5f;
 
         public Camera()
@@ -73,7 +72,7 @@ namespace UnityEngine
         public void SetFloat(string name, float value) => floats[name] = value;
         public float GetFloat(string name) => floats.TryGetValue(name, out float value) ? value : 0f;
         public void SetColor(string name, Color value) => colors[name] = value;
-        public Color GetColor(string name) => colors.TryGetValue(name, out Color value) ? value : Color.clear;
+        public Color GetColor(string name) => colors.TryGetValue(name, out Color value) ? value : new Color(0f, 0f, 0f, 0f);
 
         public void Clear()
         {
@@ -116,9 +115,6 @@ namespace UnityEngine
         private int stateHash;
         private float stateStartTime;
 
-        /// <summary>Stand-in only: the hash of the state last started (0 before any CrossFade).</summary>
-        public int currentStateHash => stateHash;
-
         /// <summary>FNV-1a of the UTF-8 bytes, the same in every run.</summary>
         public static int StringToHash(string name)
         {
@@ -150,7 +146,6 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public bool loop;
-        public float volume = 1f;
 
         public bool isPlaying { get; private set; }
 

@@ -7,26 +7,10 @@ namespace UnityEngine
 {
     public static class Mathf
     {
-        public const float PI = (float)Math.PI;
-        public const float Rad2Deg = 180f / PI;
-        public const float Deg2Rad = PI / 180f;
-
         public static float Round(float f) => (float)Math.Round(f);
-        public static int RoundToInt(float f) => (int)Math.Round(f);
-        public static int FloorToInt(float f) => (int)Math.Floor(f);
         public static float Sqrt(float f) => (float)Math.Sqrt(f);
         public static float Min(float a, float b) => Math.Min(a, b);
-        public static int Min(int a, int b) => Math.Min(a, b);
-        public static float Max(float a, float b) => Math.Max(a, b);
-        public static int Max(int a, int b) => Math.Max(a, b);
         public static float Abs(float f) => Math.Abs(f);
-        public static float Clamp(float value, float min, float max) => Math.Clamp(value, min, max);
-        public static int Clamp(int value, int min, int max) => Math.Clamp(value, min, max);
-        public static float Clamp01(float value) => Math.Clamp(value, 0f, 1f);
-        public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-        public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
-        public static float Sin(float f) => (float)Math.Sin(f);
-        public static float Cos(float f) => (float)Math.Cos(f);
     }
 
     public static class Random
@@ -82,7 +66,6 @@ namespace UnityEngine
     {
         public static float deltaTime { get; internal set; }
         public static float time { get; internal set; }
-        public static int frameCount { get; internal set; }
     }
 
     public static class Screen
@@ -98,7 +81,6 @@ namespace UnityEngine
 
         public static void Log(object message) => Write(message?.ToString() ?? "Null");
         public static void LogFormat(string format, params object[] args) => Write(string.Format(format, args));
-        public static void LogWarning(object message) => Write("Warning: " + (message?.ToString() ?? "Null"));
         public static void LogError(object message) => Write("Error: " + (message?.ToString() ?? "Null"));
         public static void LogException(Exception exception, Object context) => LogException(exception);
 

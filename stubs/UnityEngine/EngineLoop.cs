@@ -41,7 +41,6 @@ namespace UnityEngine
             lastFrameSeconds = clock.Elapsed.TotalSeconds;
             Time.deltaTime = deltaTime;
             Time.time += deltaTime;
-            Time.frameCount++;
             context.RunPosted();
             foreach (Behaviour b in Collect(false))
             {
@@ -82,7 +81,6 @@ namespace UnityEngine
             Application.LastOpenedUrl = null;
             Time.deltaTime = 0f;
             Time.time = 0f;
-            Time.frameCount = 0;
             lastFrameSeconds = -1;
         }
 

@@ -18,17 +18,11 @@ namespace UnityEngine
             public Dictionary<string, string> strings = new Dictionary<string, string>();
         }
 
-        public static int GetInt(string key) => GetInt(key, 0);
         public static string GetString(string key) => GetString(key, "");
         public static void SetInt(string key, int value) => Change(s => s.ints[key] = value, key);
         public static void SetString(string key, string value) => Change(s => s.strings[key] = value, key);
         public static void DeleteKey(string key) => Change(s => { }, key);
         public static void DeleteAll() => Change(s => store = new Store(), null);
-
-        /// <summary>Every change is written already.</summary>
-        public static void Save()
-        {
-        }
 
         public static int GetInt(string key, int defaultValue)
         {
@@ -43,14 +37,6 @@ namespace UnityEngine
             lock (gate)
             {
                 return Data.strings.TryGetValue(key, out string value) ? value : defaultValue;
-            }
-        }
-
-        public static bool HasKey(string key)
-        {
-            lock (gate)
-            {
-                return Data.ints.ContainsKey(key) || Data.strings.ContainsKey(key);
             }
         }
 

@@ -53,12 +53,6 @@ namespace UnityEngine
             gameObject.Siblings.Add(gameObject);
         }
 
-        public void SetAsFirstSibling()
-        {
-            gameObject.Siblings.Remove(gameObject);
-            gameObject.Siblings.Insert(0, gameObject);
-        }
-
         public Vector3 localPosition
         {
             get => localPositionValue;

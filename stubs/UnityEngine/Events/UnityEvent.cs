@@ -13,7 +13,6 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction call) => listeners.Add(call);
         public void RemoveListener(UnityAction call) => listeners.RemoveAll(listener => listener == call);
-        public void RemoveAllListeners() => listeners.Clear();
 
         /// <summary>Calls every listener in order; one that throws is logged and the rest still run.</summary>
         public void Invoke()

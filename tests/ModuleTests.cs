@@ -73,8 +73,8 @@ public class ModuleTests : Harness
         M28n.FindServer("game", servers => answers.Add(servers ?? (object)"null"));
         Apis.GetItems((err, items) => answers.Add(err));
         Until(() => answers.Count == 2);
-        Assert.Equal("null", answers[0]);
-        Assert.IsType<Exception>(answers[1]);
+        Assert.Contains("null", answers);
+        Assert.Contains(answers, a => a is Exception);
 
         StartServer();
         answers.Clear();

@@ -31,7 +31,7 @@ namespace UnityEngine
 
     public static class Resources
     {
-        private static readonly string[] textExtensions = { ".txt", ".json", ".bytes", ".xml", ".csv", ".html", ".yaml" };
+        private static readonly string[] textExtensions = { ".txt", ".json" };
         private static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>(StringComparer.OrdinalIgnoreCase);
         private static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
 
@@ -95,7 +95,7 @@ namespace UnityEngine
             }
             string[] files = Directory.GetFiles(directory);
             Array.Sort(files, StringComparer.Ordinal);
-            return Array.Find(files, f => !f.EndsWith(".meta") && Same(Path.GetFileNameWithoutExtension(f), parts[parts.Length - 1]));
+            return Array.Find(files, f => Same(Path.GetFileNameWithoutExtension(f), parts[parts.Length - 1]));
         }
 
         private static bool Same(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);

@@ -172,6 +172,7 @@ public class WorldTests : Harness
         Login();
         Join("Spinner");
         EatADot();
+        Until(() => GameModule.Instance.BestRank == 1);
         Click(CAMERA, "LeaveGame");
         Until(() => Text(RESPAWN_UI + "/Experience") != "0");
 

@@ -42,11 +42,6 @@ namespace BestHTTP.WebSocket
         /// </summary>
         public HTTPRequest InternalRequest { get; private set; }
 
-        public bool IsOpen
-        {
-            get { return client.State == WebSocketState.Open; }
-        }
-
         public WebSocket(Uri uri)
         {
             Uri = uri;

@@ -14,6 +14,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using TMPro;
@@ -144,7 +145,7 @@ public static class Program
 
     /// <summary>
     /// Each active object with its position and what it displays, indented by depth. Leaves of
-    /// one name that follow each other are counted on one line.
+    /// one name that follow each other are counted on one line, with the box they stand in.
     /// </summary>
     public static string Show(string path)
     {
@@ -187,7 +188,10 @@ public static class Program
             }
             if (same > 2)
             {
-                text.Append(' ', depth * 2).Append(objects[i].name).Append(" x").Append(same).Append('\n');
+                List<Vector3> at = objects.GetRange(i, same).ConvertAll(obj => obj.transform.position);
+                text.Append(' ', depth * 2).Append(objects[i].name).Append(" x").Append(same)
+                    .Append(string.Format(CultureInfo.InvariantCulture, " within ({0:0.##}, {1:0.##})..({2:0.##}, {3:0.##})",
+                        at.Min(p => p.x), at.Min(p => p.y), at.Max(p => p.x), at.Max(p => p.y))).Append('\n');
                 i += same - 1;
                 continue;
             }

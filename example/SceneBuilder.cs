@@ -25,8 +25,8 @@ public static class SceneBuilder
 
         prefabs = new GameObject("Prefabs");
         prefabs.SetActive(false);
-        GameObject orb = Prefab("Orb", false, typeof(SpriteRenderer), typeof(NetworkModel));
-        GameObject whirlPool = Prefab("WhirlPool", false, typeof(SpriteRenderer), typeof(NetworkModel));
+        GameObject orb = Prefab("Orb", false, typeof(SpriteRenderer), typeof(ModelBehaviour));
+        GameObject whirlPool = Prefab("WhirlPool", false, typeof(SpriteRenderer), typeof(ModelBehaviour));
         BuildStartUI();
         BuildRespawnAndShareUI();
         BuildInGameUI();

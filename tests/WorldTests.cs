@@ -68,6 +68,12 @@ public class WorldTests : Harness
         Start();
         Join("Spinner");
         Until(() => Roots("Orb(Clone)").Count == 30 && Roots("WhirlPool(Clone)").Count == 1);
+        EngineLoop.RunFrame();
+        foreach (NetworkModel view in new[] { Roots("Orb(Clone)")[0], Roots("WhirlPool(Clone)")[0] }.Select(o => o.GetComponent<NetworkModel>()))
+        {
+            Assert.Equal(Next.Game.Game.GetClientX(view.GetEntity().postion.x), view.transform.position.x, 3);
+            Assert.Equal(Next.Game.Game.GetClientY(view.GetEntity().postion.y), view.transform.position.y, 3);
+        }
         GameObject player = PlayerView();
         Assert.Equal("PlayerPref(Clone)", player.name);
         Assert.Equal("Spinner", player.transform.Find("Name").GetComponent<TextMeshPro>().text);

@@ -58,9 +58,9 @@ namespace GameServer
                 var slow = new { id = "slow", ipv4 = latency ? address + "/latency/slow" : address, ipv6 = "" };
                 return Json(new { servers = new { fast = fast, slow = slow } });
             });
-            app.Map("/", (RequestDelegate)(context => HandleGame(context, world, stopping)));
-            app.Map("/latency/fast", (RequestDelegate)(context => HandleEcho(context, 0, stopping)));
-            app.Map("/latency/slow", (RequestDelegate)(context => HandleEcho(context, 20, stopping)));
+            app.Map("/", (RequestDelegate)(context => HandleSocket(context, stopping, (socket, token) => RunGame(socket, world, token))));
+            app.Map("/latency/fast", (RequestDelegate)(context => HandleSocket(context, stopping, (socket, token) => RunEcho(socket, 0, token))));
+            app.Map("/latency/slow", (RequestDelegate)(context => HandleSocket(context, stopping, (socket, token) => RunEcho(socket, 20, token))));
 
             await app.StartAsync();
             _ = world.RunAsync(stopping);
@@ -73,7 +73,8 @@ namespace GameServer
             return Results.Content(JsonSerializer.Serialize(value, JsonSerializerOptions.Web), "application/json");
         }
 
-        private static async Task HandleGame(HttpContext context, World world, CancellationToken stopping)
+        /// <summary>Accepts the WebSocket, runs the path's loop on it until either side ends, then closes it.</summary>
+        private static async Task HandleSocket(HttpContext context, CancellationToken stopping, Func<WebSocket, CancellationToken, Task> run)
         {
             if (!context.WebSockets.IsWebSocketRequest)
             {
@@ -82,51 +83,47 @@ namespace GameServer
             }
             using WebSocket socket = await context.WebSockets.AcceptWebSocketAsync();
             using CancellationTokenSource cts = CancellationTokenSource.CreateLinkedTokenSource(stopping, context.RequestAborted);
+            try
+            {
+                await run(socket, cts.Token);
+            }
+            catch (Exception)
+            {
+                // The server is stopping or the peer went away.
+            }
+            await CloseAsync(socket, cts.Token);
+        }
+
+        private static async Task RunGame(WebSocket socket, World world, CancellationToken token)
+        {
             Connection connection = world.Connect();
-            Task sender = connection.RunSenderAsync(socket, cts.Token);
+            Task sender = connection.RunSenderAsync(socket, token);
             try
             {
                 byte[] data;
-                while ((data = await ReceiveAsync(socket, cts.Token)) != null)
+                while ((data = await ReceiveAsync(socket, token)) != null)
                 {
                     world.Receive(connection, data);
                 }
             }
-            catch (Exception)
+            finally
             {
-                // The server is stopping or the peer went away.
+                world.Disconnect(connection);
+                await sender;
             }
-            world.Disconnect(connection);
-            await sender;
-            await CloseAsync(socket, cts.Token);
         }
 
-        private static async Task HandleEcho(HttpContext context, int delayMs, CancellationToken stopping)
+        private static async Task RunEcho(WebSocket socket, int delayMs, CancellationToken token)
         {
-            if (!context.WebSockets.IsWebSocketRequest)
+            byte[] data;
+            while ((data = await ReceiveAsync(socket, token)) != null)
             {
-                context.Response.StatusCode = 404;
-                return;
-            }
-            using WebSocket socket = await context.WebSockets.AcceptWebSocketAsync();
-            using CancellationTokenSource cts = CancellationTokenSource.CreateLinkedTokenSource(stopping, context.RequestAborted);
-            try
-            {
-                byte[] data;
-                while ((data = await ReceiveAsync(socket, cts.Token)) != null)
+                if (delayMs > 0)
                 {
-                    if (delayMs > 0)
-                    {
-                        await Task.Delay(delayMs, cts.Token);
-                    }
-                    await socket.SendAsync(new ArraySegment<byte>(data), WebSocketMessageType.Binary, true, cts.Token);
+                    await Task.Delay(delayMs, token);
                 }
+                await socket.SendAsync(new ArraySegment<byte>(data), WebSocketMessageType.Binary, true, token);
             }
-            catch (Exception)
-            {
-                // The server is stopping or the peer went away.
-            }
-            await CloseAsync(socket, cts.Token);
         }
 
         /// <summary>One whole message, or null when the peer closes.</summary>

@@ -88,10 +88,8 @@ public class GameBehaviour : MonoBehaviour, IModelLoader, IUI
 
     public void OnAccountSession(RpcRespond data)
     {
-        // session is read for the log before the null check below, so a null decode result throws
-        // there.
         AccountSession session = RpcDecoder.DecodeAccountSession((Dictionary<string, object>)data.response);
-        Debug.Log("AccountSession:" + session.status);
+        Debug.Log("AccountSession:" + session?.status);
         // A null session is still stored, which clears the previous one.
         GameModule.Instance.AccountSession = session;
         if(session!=null)

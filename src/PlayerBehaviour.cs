@@ -128,7 +128,7 @@ public class PlayerBehaviour : NetworkModel
             && (tick.dead ?? 0) ==0) {
 			return;
 		}
-		float ms = Next.Game.Game.currentGame.world.GetReplicator().GetMsSinceTick(tick.animationDeadTick.Value, true);
+		float ms = Next.Game.Game.currentGame.world.GetReplicator().GetMsSinceTick(tick.animationDeadTick ?? 0, true);
 		float maxMs = 2000;
 		if (ms >= maxMs) {
 			transform.localScale = new Vector3(1,1,1);

@@ -28,7 +28,7 @@ public class RankingListItem : MonoBehaviour
         SetName(data.name);
         SetRpm(data.dots.ToString());
 		// Any exception here, such as when there is no followed object, is swallowed and the row
-		// keeps its previous color.
+		// gets the other players' color.
 		try {
 			if (data.uid == Game.currentGame.followObject.GetModel().uid) {
 				// Reported again every time the own row is refreshed.
@@ -38,7 +38,7 @@ public class RankingListItem : MonoBehaviour
 				SetColor(false);
 			}
 		} catch (System.Exception) {
-			
+			SetColor(false);
 		}
     }
 

@@ -24,6 +24,7 @@ public class StartUI : MonoBehaviour
     public GameObject musicBtn;
     public InputField nameInput;
     public ObtainItemDialog dialog;
+    private System.Action<Item, ItemObtainChannel> obtainItemListener;
 
     void Awake()
     {
@@ -75,13 +76,14 @@ public class StartUI : MonoBehaviour
     {
         Debug.Log("StartUI Start");
 
-        ModuleSignal.ObtainItemEvent.AddListener ( delegate(Item item, ItemObtainChannel type) {
+        obtainItemListener = delegate(Item item, ItemObtainChannel type) {
 
             if (type == ItemObtainChannel.BuySucceed)
             {
                 ShowObtainItemDialog ();
             }
-        });
+        };
+        ModuleSignal.ObtainItemEvent.AddListener (obtainItemListener);
 
         #region Reset the Background mucic
         // The stored setting means 0 = music on and 1 = music off, the same values OnSoundBtn
@@ -238,6 +240,11 @@ public class StartUI : MonoBehaviour
     void OnDisable ()
     {
         ModuleSignal.LoginStatusChanged.RemoveListener (LoginStatusChanged);
+    }
+
+    void OnDestroy ()
+    {
+        ModuleSignal.ObtainItemEvent.RemoveListener (obtainItemListener);
     }
 
     public void OnSoundBtn()

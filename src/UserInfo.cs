@@ -23,6 +23,11 @@ public class UserInfo : MonoBehaviour
         ModuleSignal.LoginStatusChanged.AddListener(UpdateLoginStatus);
     }
 
+    void OnDestroy()
+    {
+        ModuleSignal.LoginStatusChanged.RemoveListener(UpdateLoginStatus);
+    }
+
     // Update is called once per frame
     void Update()
     {

@@ -116,6 +116,9 @@ public class AccountTests : Harness
         Assert.Equal(new[] { "Classic" }, Items("Owned"));
         Assert.False(Active(SKIN_SHOP + "/TabPanelSpinners/SpinnersContent/SkinListItem(Clone)/Lock"));
         Assert.Equal("skin_1", Find(SKIN_SHOP + "/TabPanelOwned/OwnedContent/SkinListItem(Clone)/Skin").GetComponent<Image>().sprite.name);
+        UserModule.Instance.UpdateUserInfo(new AssemblyCSharp.Api.User { key = UserModule.Instance.GetUserKey(), items = new List<int> { 1, 7 } });
+        EngineLoop.RunFrame();
+        Assert.Equal(new[] { "Classic", "Golden" }, Items("Owned"));
 
         Click(SKIN_SHOP, "HideSkinShop");
         Assert.False(Active(SKIN_SHOP));

@@ -12,9 +12,9 @@ using Game = Next.Game.Game;
 /// </summary>
 public class ClientTests : Harness
 {
-    private static void EnterWorld(TestNetwork network, uint uid = 5)
+    private static void EnterWorld(TestNetwork network, uint uid = 5, uint tickRate = 20)
     {
-        network.Receive(Next.Network.e_PacketId.PACKET_ENTER_WORLD, new EnterWorldRespond { allowed = 1, uid = uid, tickRate = 20, x2 = 5000, y2 = 5000 });
+        network.Receive(Next.Network.e_PacketId.PACKET_ENTER_WORLD, new EnterWorldRespond { allowed = 1, uid = uid, tickRate = tickRate, x2 = 5000, y2 = 5000 });
     }
 
     private static EntityUpdate Update(uint tick, params Entity[] entities)
@@ -51,6 +51,13 @@ public class ClientTests : Harness
         network.Receive(Next.Network.e_PacketId.PACKET_RPC, new RpcRespond { name = "Dead" });
         EnterWorld(network);
         Assert.Equal(new[] { 5, 1 }, new[] { dead, entered });
+
+        Callback<EnterWorldRespond> once = null;
+        once = data => { entered++; Game.currentGame.RemoveEnterWorldHandler(once); };
+        Game.currentGame.AddEnterWorldHandler(once);
+        EnterWorld(network);
+        EnterWorld(network);
+        Assert.Equal(2, entered);
 
         var early = new Game();
         early.AddRpcHandler("Dead", onDead);
@@ -108,6 +115,10 @@ public class ClientTests : Harness
         Assert.Equal(4960.0, replicator.GetClientTime(), 3);
         replicator.OnEntityUpdate(Update(309));
         Assert.Equal(309 * 50 - 90.0, replicator.GetClientTime());
+
+        EnterWorld(network, 5, 30);
+        replicator.OnEntityUpdate(Update(300));
+        Assert.Equal(10000.0, replicator.GetServerTime(), 3);
     }
 
     [Fact]
@@ -130,8 +141,8 @@ public class ClientTests : Harness
         List<InputRequest> sent = network.sent.Cast<InputRequest>().ToList();
         Assert.Equal(7, sent.Count);
         Assert.Equal(new uint?[] { 90, 2500, 10000, 300 }, new[] { sent[0].mouseMoved, sent[0].worldX, sent[0].worldY, sent[0].distance });
-        Assert.Equal(new uint?[] { 225, 300 }, new[] { sent[1].mouseMoved, sent[1].distance });
-        Assert.Equal(new uint?[] { 0, 0, null }, new[] { sent[2].mouseMovedWhileDown, sent[2].distance, sent[2].mouseMoved });
+        Assert.Equal(new uint?[] { 225, 424 }, new[] { sent[1].mouseMoved, sent[1].distance });
+        Assert.Equal(new uint?[] { 0, 120, null }, new[] { sent[2].mouseMovedWhileDown, sent[2].distance, sent[2].mouseMoved });
         Assert.Equal(0u, sent[3].mouseMoved);
         Assert.Equal(new uint?[] { 0, null }, new[] { sent[4].mouseDown, sent[4].mouseMoved });
         Assert.Equal(new uint?[] { 1, null }, new[] { sent[5].mouseUp, sent[5].mouseDown });

@@ -11,8 +11,8 @@ using Xunit;
 public class CodecTests
 {
     private static readonly string[] attributes = {
-        "position", "name", "yaw", "timeDead", "health", "type", "aimingYaw", "level", "score", "kills", "dots", "path", "ids" };
-    private static readonly int[] types = { 5, 4, 2, 3, 9, 10, 11, 12, 13, 14, 1, 7, 8 };
+        "position", "name", "yaw", "timeDead", "health", "type", "aimingYaw", "level", "score", "kills", "dots", "path", "ids", "reward" };
+    private static readonly int[] types = { 5, 4, 2, 3, 9, 10, 11, 12, 13, 14, 1, 7, 8, 15 };
 
     /// <summary>
     /// A codec that has read an enter-world reply with one entity type holding every attribute
@@ -44,9 +44,9 @@ public class CodecTests
     {
         BinCodec codec = Codec();
         Packet update = new Packet(e_PacketId.PACKET_ENTITY_UPDATE).U32(100).Varint(0).Varint(1).Varint(2).U32(1).U32(9).U32(7)
-            .U32(1).U8(0b10).U8(0xff).U8(0x1f)
+            .U32(1).U8(0b10).U8(0xff).U8(0x3f)
             .I32(150).I32(-275).Str("Spinner").I32(-90).I32(1234).U16(65535).U8(200).I16(-3).I8(4)
-            .U64(300).I64(12).U32(8).I32(1).I32(100).I32(200).I32(2).I32(5).I32(6);
+            .U64(300).I64(12).U32(8).I32(1).I32(100).I32(200).I32(2).I32(5).I32(6).F64(2.5);
         var first = (EntityUpdate)codec.decode(update.Bytes());
 
         Assert.Equal(100u, first.tick);
@@ -54,6 +54,7 @@ public class CodecTests
         Assert.Equal(new object[] { 1.5, -2.75, "Spinner", -90, 12.34f, 65535u, (byte)200, -3, 4u, 300u, 12u, 8u },
             new object[] { entity.position.x, entity.position.y, entity.name, entity.yaw, entity.timeDead, entity.health,
                 entity.type, entity.aimingYaw, entity.level, entity.score, entity.kills, entity.dots });
+        Assert.Equal(2.5f, entity.reward);
         Assert.Null(first.entities[9].name);
 
         var second = (EntityUpdate)codec.decode(new Packet(e_PacketId.PACKET_ENTITY_UPDATE).U32(101).Varint(1).U32(9).Varint(0)

@@ -121,6 +121,7 @@ public class Packet
     public Packet I32(int value) { writer.Write(value); return this; }
     public Packet U64(ulong value) { writer.Write(value); return this; }
     public Packet I64(long value) { writer.Write(value); return this; }
+    public Packet F64(double value) { writer.Write(value); return this; }
 
     public Packet Varint(int value)
     {

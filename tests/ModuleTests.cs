@@ -86,5 +86,12 @@ public class ModuleTests : Harness
         Assert.Contains("null", answers);
         Assert.Contains(answers, a => a.ToString().StartsWith("404"));
         Assert.Contains(answers, a => a.ToString().StartsWith("400"));
+
+        answers.Clear();
+        M28n.BASE_URL = "http://127.0.0.1";
+        M28n.FindServerPreference("game", regions => answers.Add(regions ?? (object)"null"));
+        M28n.BASE_URL = "http://127.0.0.1/none";
+        Run(5.5);
+        Assert.Equal(new object[] { "null" }, answers);
     }
 }

@@ -187,6 +187,8 @@ public class WorldTests : Harness
         Assert.Equal("0", Text(RESPAWN_UI + "/Levels"));
         Assert.Equal("1", Text(RESPAWN_UI + "/Rank"));
         Assert.Equal((int)PlayerTick().dots.Value * 10, UserModule.Instance.ProgressExperence);
+        Find(CAMERA).GetComponent<GameBehaviour>().OnAccountSession(new Next.Packets.RpcRespond { response = new Dictionary<string, object>() });
+        Assert.Null(GameModule.Instance.AccountSession);
 
         GameObject view = PlayerView();
         Until(() => !view.activeSelf, 4);

@@ -139,6 +139,12 @@ namespace AssemblyCSharp
             firstTimeInShop();
         }
 
+        void OnDestroy()
+        {
+            ModuleSignal.LoginStatusChanged.RemoveListener(UpdateLoginStatus);
+            ModuleSignal.MineItemsUpdate.RemoveListener(UpdateOwnedSkin);
+        }
+
         /// <summary>
         /// 初次进入皮肤商店时，弹出推荐页面
         /// </summary>
@@ -235,13 +241,12 @@ namespace AssemblyCSharp
         }
 
         /// <summary>
-        /// Owned items are appended without clearing the old children; the new items are positioned
-        /// from the left again.
+        /// The old owned items are cleared and the new ones are positioned from the left again.
         /// </summary>
         public void UpdateOwnedSkin(List<Item> newOwnedSkinList)
         {
             ownedSkinList = newOwnedSkinList;
-            InitOwnedSkinView();
+            RefreshOwnedSkinView();
         }
 
         private List<Item> GetSkinList(Category category)

@@ -232,11 +232,12 @@ namespace Next.Game
 
             /// <summary>
             /// Calls every entry matching this name and callback. When the same callback is
-            /// registered twice, each network callback fires it twice.
+            /// registered twice, each network callback fires it twice. A callback may remove
+            /// itself, as the entries are walked on a copy.
             /// </summary>
             public void OnActionCallback(T data)
             {
-                foreach (var item in intercepters)
+                foreach (var item in intercepters.ToArray())
                 {
                     if (item.actionName.Equals(actionName) && item.callback.Equals(callback))
                     {

@@ -76,9 +76,8 @@ namespace Next.Input
 
         private uint DistanceToCenter(float x, float y)
         {
-            // The length is rounded before scaling, so the distance comes in steps of 300. For
-            // example, a length of 0.7 rounds to 1 and gives 300.
-            return (uint)(Mathf.Round(Mathf.Sqrt(x * x + y * y))) * SCALE;
+            // The length is scaled, then rounded. For example, a length of 0.7 gives 210.
+            return (uint)(Mathf.Round(Mathf.Sqrt(x * x + y * y) * SCALE));
         }
 
         private uint ScreenToYaw(float x, float y)

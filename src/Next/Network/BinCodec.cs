@@ -197,6 +197,11 @@ namespace Next.Network
                 return reader.ReadInt32();
             }
 
+            public double readDouble()
+            {
+                return reader.ReadDouble();
+            }
+
             public Int32 readVarint32()
             {
                 bool more = false;
@@ -646,6 +651,11 @@ namespace Next.Network
                                 
                                 case e_AttributeType.Int64: {
                                     entity.fillField(info.name, buffer.readInt64());
+                                    break;
+                                }
+
+                                case e_AttributeType.Double: {
+                                    entity.fillField(info.name, buffer.readDouble());
                                     break;
                                 }
                                 

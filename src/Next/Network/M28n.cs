@@ -66,6 +66,10 @@ namespace Next.Network
                 }
 
                 FindRegionPreference(regions, (List<RegionPoints> rps) => {
+                    if(rps == null){
+                        cb(null);
+                        return;
+                    }
                     // Only regions present in both lookups survive, because the probe result holds
                     // only regions the latency endpoint also lists.
                     result = rps.ConvertAll<Region>((rp) => {
@@ -114,9 +118,10 @@ namespace Next.Network
             });
 
             FindServer("latency", (servers) => {
-                // If the latency lookup fails, cb gets null, but the timer can still fire later
-                // and call cb again with an empty list.
+                // If the latency lookup fails, cb gets null and the timer is stopped, so cb is
+                // not called again.
                 if(servers == null){
+                    op.Dispose();
                     cb(null);
                     return;
                 }

@@ -151,14 +151,14 @@ namespace Next.Network
     }
 
     /// <summary>
-    /// Event whose type is set to the enter-world packet id, so it reaches AddEnterWorldHandler
-    /// listeners.
+    /// Event whose type is set to the enter-world packet id's name, so it reaches
+    /// AddEnterWorldHandler listeners.
     /// </summary>
     public class NetworkEvent : TmEvent
     {
         public NetworkEvent(EnterWorldRespond data)
         {
-            type = e_PacketId.PACKET_ENTER_WORLD;
+            type = e_PacketId.PACKET_ENTER_WORLD.ToString();
             this.data = data;
         }
 

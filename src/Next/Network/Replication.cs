@@ -121,17 +121,20 @@ namespace Next.Network
         }
 
         /// <summary>
-        /// Integer truncation of each frame time lowers the sum. Before any frame, or with all
-        /// sub-millisecond frames, it divides by zero, giving infinity or NaN.
+        /// Frames per second over the last frames; 0 before any frame.
         /// </summary>
         public float GetFps()
         {
-            int sum = 0;
+            double sum = 0;
             foreach (var i in frameTimes)
             {
-                sum += (int)i;
+                sum += i;
             }
-            return (1000f * frameTimes.Count) / sum;
+            if (sum == 0)
+            {
+                return 0;
+            }
+            return (float)((1000f * frameTimes.Count) / sum);
         }
 
         public bool GetInterpolating()
@@ -252,9 +255,10 @@ namespace Next.Network
             uint tickRate = data.tickRate;
             Debug.Log("Effective tick rate:" + data.effectiveTickRate);
 
-            // Integer division: tickRate 20 gives 50, but 30 gives 33, not 33.3. A tickRate of 0
-            // throws.
-            this.msPerTick = (1000 / tickRate);
+            // tickRate 20 gives 50, and 30 gives 33.3.
+            this.msPerTick = (1000.0 / tickRate);
+            this.ticks.Clear();
+            this.currentTick = null;
             this.msInThisTick = 0;
             this.shiftedGameTime = 0;
             this.serverTime = 0;

@@ -225,7 +225,7 @@ public class GameBehaviour : MonoBehaviour, IModelLoader, IUI
     public NetworkModel LoadModel(string modelName, Entity data)
     {
         GameObject view = viewPool.Create(modelName);
-        NetworkModel model = view.GetComponent<NetworkModel>() as NetworkModel;
+        NetworkModel model = view.GetComponent<NetworkModel>();
         // Only x and y are taken from the entity. z is fixed at 0 for the 2D view.
         view.transform.position = new Vector3((float)data.position.x, (float)data.position.y, 0);
         model.modelName = modelName;

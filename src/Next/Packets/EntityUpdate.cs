@@ -107,7 +107,7 @@ namespace Next.Packets
             {
                 // Convert throws on values out of range for the target type, for example a
                 // negative number into uint.
-                this.uid = (UInt32)Convert.ToUInt32(val);
+                this.uid = Convert.ToUInt32(val);
             }
             else if (name.Equals("name"))
             {
@@ -120,7 +120,7 @@ namespace Next.Packets
             }
             else if (name.Equals("scale"))
             {
-                this.scale = (UInt32)Convert.ToUInt32(val);
+                this.scale = Convert.ToUInt32(val);
             }
             else if (name.Equals("model"))
             {
@@ -132,31 +132,31 @@ namespace Next.Packets
             }
             else if (name.Equals("yaw"))
             {
-                this.yaw = (Int32)Convert.ToInt32(val);
+                this.yaw = Convert.ToInt32(val);
             }
             else if (name.Equals("interpolatedYaw"))
             {
-                this.interpolatedYaw = (UInt32)Convert.ToUInt32(val);
+                this.interpolatedYaw = Convert.ToUInt32(val);
             }
             else if (name.Equals("aimingYaw"))
             {
-                this.aimingYaw = (Int32)Convert.ToInt32(val);
+                this.aimingYaw = Convert.ToInt32(val);
             }
             else if (name.Equals("health"))
             {
-                this.health = (UInt32)Convert.ToUInt32(val);
+                this.health = Convert.ToUInt32(val);
             }
             else if (name.Equals("maxHealth"))
             {
-                this.maxHealth = (UInt32)Convert.ToUInt32(val);
+                this.maxHealth = Convert.ToUInt32(val);
             }
             else if (name.Equals("energy"))
             {
-                this.energy = (UInt32)Convert.ToUInt32(val);
+                this.energy = Convert.ToUInt32(val);
             }
             else if (name.Equals("maxEnergy"))
             {
-                this.maxEnergy = (UInt32)Convert.ToUInt32(val);
+                this.maxEnergy = Convert.ToUInt32(val);
             }
             else if (name.Equals("reconnectSecret"))
             {
@@ -164,108 +164,108 @@ namespace Next.Packets
             }
             else if (name.Equals("score"))
             {
-                this.score = (UInt32)Convert.ToUInt32(val);
+                this.score = Convert.ToUInt32(val);
             }
             else if (name.Equals("armor"))
             {
-                this.armor = (UInt32)Convert.ToUInt32(val);
+                this.armor = Convert.ToUInt32(val);
             }
             else if (name.Equals("speedAttribute"))
             {
-                this.speedAttribute = (UInt32)Convert.ToUInt32(val);
+                this.speedAttribute = Convert.ToUInt32(val);
             }
             else if (name.Equals("damage"))
             {
-                this.damage = (UInt32)Convert.ToUInt32(val);
+                this.damage = Convert.ToUInt32(val);
             }
             else if (name.Equals("availableSkillPoints"))
             {
-                this.availableSkillPoints = (UInt32)Convert.ToUInt32(val);
+                this.availableSkillPoints = Convert.ToUInt32(val);
             }
             else if (name.Equals("collisionRadius"))
             {
-                this.collisionRadius = (UInt32)Convert.ToUInt32(val);
+                this.collisionRadius = Convert.ToUInt32(val);
             }
             else if (name.Equals("width"))
             {
-                this.width = (UInt32)Convert.ToUInt32(val);
+                this.width = Convert.ToUInt32(val);
             }
             else if (name.Equals("height"))
             {
-                this.height = (UInt32)Convert.ToUInt32(val);
+                this.height = Convert.ToUInt32(val);
             }
             else if (name.Equals("level"))
             {
-                this.level = (UInt32)Convert.ToUInt32(val);
+                this.level = Convert.ToUInt32(val);
             }
             else if (name.Equals("kills"))
             {
-                this.kills = (UInt32)Convert.ToUInt32(val);
+                this.kills = Convert.ToUInt32(val);
             }
             else if (name.Equals("dead"))
             {
-                this.dead = (UInt32)Convert.ToUInt32(val);
+                this.dead = Convert.ToUInt32(val);
             }
             else if (name.Equals("timeDead"))
             {
-                this.timeDead = (float)Convert.ToSingle(val);
+                this.timeDead = Convert.ToSingle(val);
             }
             else if (name.Equals("timeAlive"))
             {
-                this.timeAlive = (UInt32)Convert.ToUInt32(val);
+                this.timeAlive = Convert.ToUInt32(val);
             }
             else if (name.Equals("tier"))
             {
-                this.tier = (UInt32)Convert.ToUInt32(val);
+                this.tier = Convert.ToUInt32(val);
             }
             else if (name.Equals("teamId"))
             {
-                this.teamId = (UInt32)Convert.ToUInt32(val);
+                this.teamId = Convert.ToUInt32(val);
             }
             else if (name.Equals("dots"))
             {
-                this.dots = (UInt32)Convert.ToUInt32(val);
+                this.dots = Convert.ToUInt32(val);
             }
             else if (name.Equals("maxDots"))
             {
-                this.maxDots = (UInt32)Convert.ToUInt32(val);
+                this.maxDots = Convert.ToUInt32(val);
             }
             else if (name.Equals("totalDots"))
             {
-                this.totalDots = (UInt32)Convert.ToUInt32(val);
+                this.totalDots = Convert.ToUInt32(val);
             }
             else if (name.Equals("boosting"))
             {
-                this.boosting = (UInt32)Convert.ToUInt32(val);
+                this.boosting = Convert.ToUInt32(val);
             }
             else if (name.Equals("textureId"))
             {
-                this.textureId = (UInt32)Convert.ToUInt32(val);
+                this.textureId = Convert.ToUInt32(val);
             }
             else if (name.Equals("spawnTick"))
             {
-                this.spawnTick = (UInt32)Convert.ToUInt32(val);
+                this.spawnTick = Convert.ToUInt32(val);
             }
             else if (name.Equals("whirlPoolTick"))
             {
-                this.whirlPoolTick = (UInt32)Convert.ToUInt32(val);
+                this.whirlPoolTick = Convert.ToUInt32(val);
             }
             else if (name.Equals("animationDeadTick"))
             {
-                this.animationDeadTick = (UInt32)Convert.ToUInt32(val);
+                this.animationDeadTick = Convert.ToUInt32(val);
             }
             else if (name.Equals("type"))
             {
                 // Values above 255 throw OverflowException.
-                this.type = (Byte)Convert.ToByte(val);
+                this.type = Convert.ToByte(val);
             }
             else if (name.Equals("reward"))
             {
-                this.reward = (float)Convert.ToSingle(val);
+                this.reward = Convert.ToSingle(val);
             }
             else if (name.Equals("invincible"))
             {
-                this.invincible = (UInt32)Convert.ToUInt32(val);
+                this.invincible = Convert.ToUInt32(val);
                 UnityEngine.Debug.Log("invincible :" + invincible.Value);
             }
         }

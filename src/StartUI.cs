@@ -106,7 +106,7 @@ public class StartUI : MonoBehaviour
 
     private void ShowObtainItemDialog()
     {
-        ObtainItemDialog clone = (ObtainItemDialog)Instantiate(dialog, transform);
+        Instantiate(dialog, transform);
     }
 
     private void updateLoginButtons (bool loginStatus)

@@ -357,9 +357,7 @@ namespace Next.Network
                     break;
             }
             
-            var data = buffer.ToArray();
-            
-            return data;
+            return buffer.ToArray();
         }
         
         public NetworkMessagePackets decode(byte[] data)
@@ -679,8 +677,7 @@ namespace Next.Network
         }
 
         private PingRespond decodePing(ByteBuffer buffer) {
-            var re = new PingRespond();
-            return re;
+            return new PingRespond();
         }
         
         private void encodeRpc(ByteBuffer buffer, RpcRequest item)

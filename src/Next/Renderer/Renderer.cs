@@ -77,7 +77,6 @@ namespace Next.Renderer {
 			long elapsed = now - this.firstPerformance;
 			long msElapsed = elapsed - this.lastMsElapsed;
 			this.lastMsElapsed = elapsed;
-			long delta = msElapsed;
 
 			foreach(TickCallback callback in this.tickCallbacks) {
 				// Handlers get Unity's frame time in milliseconds, so a 0.016 s frame arrives as
@@ -143,7 +142,6 @@ namespace Next.Renderer {
 
         public void Follow(EntityNode node) {
             this.followObject = node;
-            NetworkEntity entity = node as NetworkEntity;
         }
     }
 }

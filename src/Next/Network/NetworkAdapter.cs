@@ -23,10 +23,9 @@ namespace Next.Network
         public NetworkAdapter()
         {
             dispatcher = new EventDispatcher();
-            var a = new RpcRequest();
         }
 
-        public abstract void Connect(ConnectionOptions opthion);
+        public abstract void Connect(ConnectionOptions options);
 
         public abstract void Disconnect();
 

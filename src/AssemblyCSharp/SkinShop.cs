@@ -72,24 +72,17 @@ namespace AssemblyCSharp
         // Use this for initialization
         void Start()
         {
-            // Each sprite created here is replaced at once by the loaded asset; a missing asset
-            // leaves the field null.
-            tabLeftChecked = new Sprite();
+            // A missing asset leaves the field null.
             tabLeftChecked = Resources.Load("TextureAssets/btn_spinners_left_checked", typeof(Sprite)) as Sprite;
 
-            tabLeftNormal = new Sprite();
             tabLeftNormal = Resources.Load("TextureAssets/btn_spinners_left_normal", typeof(Sprite)) as Sprite;
 
-            tabMiddleChecked = new Sprite();
             tabMiddleChecked = Resources.Load("TextureAssets/btn_spinners_middle_checked", typeof(Sprite)) as Sprite;
 
-            tabMiddleNormal = new Sprite();
             tabMiddleNormal = Resources.Load("TextureAssets/btn_spinners_middle_normal", typeof(Sprite)) as Sprite;
 
-            tabRightChecked = new Sprite();
             tabRightChecked = Resources.Load("TextureAssets/btn_spinners_right_checked", typeof(Sprite)) as Sprite;
 
-            tabRightNormal = new Sprite();
             tabRightNormal = Resources.Load("TextureAssets/btn_spinners_right_normal", typeof(Sprite)) as Sprite;
 
             // Index order matters only for iteration; tab styling in
@@ -183,8 +176,7 @@ namespace AssemblyCSharp
 
         private void GetSpinnersSkinList()
         {
-            Category category = Category.Spinner;
-            sprinnersSkinList = GetSkinList(category);
+            sprinnersSkinList = GetSkinList(Category.Spinner);
         }
 
         private void InitSpinnersSkinView()
@@ -194,8 +186,7 @@ namespace AssemblyCSharp
 
         private void GetRewardsSkinList()
         {
-            Category category = Category.Reward;
-            rewardsSkinList = GetSkinList(category);
+            rewardsSkinList = GetSkinList(Category.Reward);
         }
 
         private void InitRewardsSkinView()
@@ -205,8 +196,7 @@ namespace AssemblyCSharp
 
         private void GetYoutubersSkinList()
         {
-            Category category = Category.YouTuber;
-            youtubersSkinList = GetSkinList(category);
+            youtubersSkinList = GetSkinList(Category.YouTuber);
         }
 
         private void InitYoutubersSkinView()
@@ -251,8 +241,7 @@ namespace AssemblyCSharp
 
         private List<Item> GetSkinList(Category category)
         {
-            List<Item> skinList = ShopModule.Instance.GetCategoryList(category.ToString());
-            return skinList;
+            return ShopModule.Instance.GetCategoryList(category.ToString());
         }
         // 从skinlist中读取数据，每个数据实例化一个SkinListItem, 输出到contentView底下
         private void CreatSkinListItem(List<Item> data, GameObject contentView)
@@ -271,7 +260,7 @@ namespace AssemblyCSharp
                 {
                     continue;
                 }
-                SkinListItem clone = (SkinListItem)Instantiate(skinListItemPrefab, contentView.transform);
+                SkinListItem clone = Instantiate(skinListItemPrefab, contentView.transform);
                 clone.transform.SetAsLastSibling();
                 clone.SetIsLogin(isLogin);
                 clone.SetItemData(data[i]);
@@ -296,7 +285,7 @@ namespace AssemblyCSharp
 
         private void TabPanelOwnedOnClick(UnityEngine.UI.Button btn)
         {
-            RefreshTabPanelButtonBackgroundImg(btn.name.ToString());
+            RefreshTabPanelButtonBackgroundImg(btn.name);
             btn.GetComponentInChildren<UnityEngine.UI.Text>().color = new Color(0.21f, 0.50f, 0.56f, 1.0f);
 
             UnityEngine.UI.Image backgroundImg = btn.GetComponent<UnityEngine.UI.Image>();
@@ -305,7 +294,7 @@ namespace AssemblyCSharp
 
         private void TabPanelSpinnersOnClick(UnityEngine.UI.Button btn)
         {
-            RefreshTabPanelButtonBackgroundImg(btn.name.ToString());
+            RefreshTabPanelButtonBackgroundImg(btn.name);
             btn.GetComponentInChildren<UnityEngine.UI.Text>().color = new Color(0.21f, 0.50f, 0.56f, 1.0f);
 
             UnityEngine.UI.Image backgroundImg = btn.GetComponent<UnityEngine.UI.Image>();
@@ -314,7 +303,7 @@ namespace AssemblyCSharp
 
         private void TabPanelRewardsOnClick(UnityEngine.UI.Button btn)
         {
-            RefreshTabPanelButtonBackgroundImg(btn.name.ToString());
+            RefreshTabPanelButtonBackgroundImg(btn.name);
             btn.GetComponentInChildren<UnityEngine.UI.Text>().color = new Color(0.21f, 0.50f, 0.56f, 1.0f);
 
             UnityEngine.UI.Image backgroundImg = btn.GetComponent<UnityEngine.UI.Image>();
@@ -323,7 +312,7 @@ namespace AssemblyCSharp
 
         private void TabPanelYoutubersOnClick(UnityEngine.UI.Button btn)
         {
-            RefreshTabPanelButtonBackgroundImg(btn.name.ToString());
+            RefreshTabPanelButtonBackgroundImg(btn.name);
             btn.GetComponentInChildren<UnityEngine.UI.Text>().color = new Color(0.21f, 0.50f, 0.56f, 1.0f);
 
             UnityEngine.UI.Image backgroundImg = btn.GetComponent<UnityEngine.UI.Image>();
@@ -337,40 +326,40 @@ namespace AssemblyCSharp
         /// </summary>
         private void RefreshTabPanelButtonBackgroundImg(string btnName)
         {
-            foreach (UnityEngine.UI.Button Item in tabPanelButtons)
+            foreach (UnityEngine.UI.Button tabButton in tabPanelButtons)
             {
                 // White text for all tabs, except the Youtubers tab, which always gets orange text
                 // here, even when it is the one selected.
-                Item.GetComponentInChildren<UnityEngine.UI.Text>().color = new Color(1.0f, 1.0f, 1.0f, 1.0f);
+                tabButton.GetComponentInChildren<UnityEngine.UI.Text>().color = new Color(1.0f, 1.0f, 1.0f, 1.0f);
 
-                switch (Item.name)
+                switch (tabButton.name)
                 {
                     case "TabPanelOwnedButton":
-                        if (btnName != Item.name.ToString())
+                        if (btnName != tabButton.name)
                         {
-                            UnityEngine.UI.Image backgroundImg = Item.GetComponent<UnityEngine.UI.Image>();
+                            UnityEngine.UI.Image backgroundImg = tabButton.GetComponent<UnityEngine.UI.Image>();
                             backgroundImg.sprite = tabLeftNormal;
                         }
                         break;
                     case "TabPanelSpinnersButton":
-                        if (btnName != Item.name.ToString())
+                        if (btnName != tabButton.name)
                         {
-                            UnityEngine.UI.Image backgroundImg = Item.GetComponent<UnityEngine.UI.Image>();
+                            UnityEngine.UI.Image backgroundImg = tabButton.GetComponent<UnityEngine.UI.Image>();
                             backgroundImg.sprite = tabMiddleNormal;
                         }
                         break;
                     case "TabPanelRewardsButton":
-                        if (btnName != Item.name.ToString())
+                        if (btnName != tabButton.name)
                         {
-                            UnityEngine.UI.Image backgroundImg = Item.GetComponent<UnityEngine.UI.Image>();
+                            UnityEngine.UI.Image backgroundImg = tabButton.GetComponent<UnityEngine.UI.Image>();
                             backgroundImg.sprite = tabRightNormal;
                         }
                         break;
                     case "TabPanelYoutubersButton":
-                        Item.GetComponentInChildren<UnityEngine.UI.Text>().color = new Color(1f, 0.58f, 0.12f, 1.0f);
-                        if (btnName != Item.name.ToString())
+                        tabButton.GetComponentInChildren<UnityEngine.UI.Text>().color = new Color(1f, 0.58f, 0.12f, 1.0f);
+                        if (btnName != tabButton.name)
                         {
-                            UnityEngine.UI.Image backgroundImg = Item.GetComponent<UnityEngine.UI.Image>();
+                            UnityEngine.UI.Image backgroundImg = tabButton.GetComponent<UnityEngine.UI.Image>();
                             backgroundImg.sprite = tabRightNormal;
                         }
                         break;

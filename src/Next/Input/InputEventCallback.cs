@@ -2,5 +2,5 @@ using UnityEngine;
 
 namespace Next.Input
 {
-    public delegate void InputEventCalllback(Vector2 position);
+    public delegate void InputEventCallback(Vector2 position);
 }

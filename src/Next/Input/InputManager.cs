@@ -10,8 +10,8 @@ namespace Next.Input
     /// </summary>
     public class InputEventCallbackCls
     {
-        private InputEventCalllback callback;
-        public InputEventCallbackCls(InputEventCalllback callback)
+        private InputEventCallback callback;
+        public InputEventCallbackCls(InputEventCallback callback)
         {
             this.callback = callback;
         }
@@ -73,7 +73,7 @@ namespace Next.Input
             dispatcher.Dispatch(eventName, position);
         }
 
-        public void On(string eventName, InputEventCalllback callback)
+        public void On(string eventName, InputEventCallback callback)
         {
             dispatcher.AddListener(eventName, new InputEventCallbackCls(callback).OnCallback);
         }

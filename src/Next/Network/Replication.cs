@@ -308,15 +308,15 @@ namespace Next.Network
                 // clock. One in-range update resets the count.
                 if (Math.Abs(delta) >= 40)
                 {
-                    ticksDesynced2++;
+                    ticksDesyncedInRow++;
                 }
                 else
                 {
-                    ticksDesynced2 = 0;
+                    ticksDesyncedInRow = 0;
                 }
                 // After 10 straight off updates, the clock jumps to the target. msInThisTick
                 // shifts by the same amount so the fraction within the tick stays consistent.
-                if (ticksDesynced2 >= 10)
+                if (ticksDesyncedInRow >= 10)
                 {
                     Debug.LogFormat("Resetting client time");
                     Debug.LogFormat("Difference in client time: {0} ({1} -> {2})", delta, this.shiftedGameTime, (data.tick * this.msPerTick) - 90);
@@ -325,13 +325,13 @@ namespace Next.Network
                     this.shiftedGameTime = (data.tick * this.msPerTick) - 90;
                     this.msInThisTick += (this.shiftedGameTime - oldShifted);
                     clientTimeResets++;
-                    this.ticksDesynced2 = 0;
+                    this.ticksDesyncedInRow = 0;
                 }
             }
         }
 
         int ticksDesynced;
-        int ticksDesynced2;
+        int ticksDesyncedInRow;
         int clientTimeResets;
     }
 }

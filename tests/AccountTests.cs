@@ -10,8 +10,8 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Jobs of the account, the shop, sharing, ads, the upgrade prompt and matchmaking, against the
-/// stand-in backend.
+/// What a player does with the account, the shop, sharing, ads, the upgrade prompt and
+/// matchmaking, against the stand-in backend.
 /// </summary>
 public class AccountTests : Harness
 {

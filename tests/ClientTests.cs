@@ -7,8 +7,8 @@ using Xunit;
 using Game = Next.Game.Game;
 
 /// <summary>
-/// The client's rules under the jobs: handler registration, the world, the replicator's clock and
-/// the input packets, on a game whose network is the test's.
+/// The client's rules: handler registration, the world, the replicator's clock and the input
+/// packets, on a game whose network is the test's.
 /// </summary>
 public class ClientTests : Harness
 {

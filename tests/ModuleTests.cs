@@ -8,7 +8,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Rules of the modules the jobs rest on: RPC decoding, name bytes, best rank, and the answers of
+/// Rules of the modules the game rests on: RPC decoding, name bytes, best rank, and the answers of
 /// the backend and matchmaking calls when they fail.
 /// </summary>
 public class ModuleTests : Harness

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Jobs of the start screen, without the game server.
+/// What a player does on the start screen, without the game server.
 /// </summary>
 public class StartScreenTests : Harness
 {

@@ -10,7 +10,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Jobs in the world, against the stand-in server.
+/// What a player does in the world, against the stand-in server.
 /// </summary>
 public class WorldTests : Harness
 {
